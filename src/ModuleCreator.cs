@@ -1,6 +1,5 @@
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
-using Common.Support;
 using System.Windows;
 
 

@@ -2,7 +2,6 @@ using Modules.BaseModule;
 using System.Windows;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
-using Modules.Common;
 using Modules.VoModule.Views;
 using Modules.VoModule.ViewModels;
 using Modules.BaseModule.ViewModels;

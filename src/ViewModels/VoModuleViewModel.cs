@@ -3,8 +3,6 @@ using Common.Data.Vo;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Localization.Properties;
-using Common.Support;
-using Common.Support.Extensions.System;
 using Common.SuiteTools;
 using Microsoft.Win32;
 using Modules.BaseModule;

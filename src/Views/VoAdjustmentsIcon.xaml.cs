@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Modules.VoModule.Views
+{
+    public partial class VoAdjustmentsIcon : UserControl
+    {
+        public VoAdjustmentsIcon()
+        {
+            InitializeComponent();
+        }
+    }
+}

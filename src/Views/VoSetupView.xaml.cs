@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Modules.VoModule.Views
+{
+    public partial class VoSetupView : UserControl
+    {
+        public VoSetupView()
+        {
+            InitializeComponent();
+        }
+    }
+}
