@@ -28,8 +28,7 @@ namespace Modules.VoModule
         {
             get 
             {
-                // Built once and cached, so DataContext is whatever SelectedTest was on first
-                // access; if that is before Activate, it stays null.
+                // Built once and cached; if that is before Activate, Activate sets its DataContext.
                 return m_icon ?? (m_icon = new VoDynamicIcon
                 {
                     DataContext = m_viewModel?.SelectedTest
@@ -57,6 +56,10 @@ namespace Modules.VoModule
             if (m_viewModel == null)
             {
                 m_viewModel = new VoModuleViewModel(this);
+                if (m_icon != null)
+                {
+                    m_icon.DataContext = m_viewModel.SelectedTest;
+                }
             }
             m_viewModel.Activate();
         }

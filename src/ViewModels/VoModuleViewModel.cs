@@ -26,7 +26,7 @@ namespace Modules.VoModule.ViewModels
         /// </summary>
         private readonly EarsideController m_earsideController = new EarsideController(null, Earside.Undefined);
         /// <summary>
-        /// Also used as a plain substring test on the chosen file's extension.
+        /// Also decides whether a chosen file is a picture: see IsPictureFile.
         /// </summary>
         internal const string PictureExtensions = "*.jpg;*.jpeg;*.bmp;*.png;*.gif;*.tif;*.tiff";
         private readonly VoSettings m_settings;
@@ -102,10 +102,9 @@ namespace Modules.VoModule.ViewModels
                 var result = dlg.ShowDialog();
                 if (result == true)
                 {
-                    // An extension found in PictureExtensions saves the selected picture; anything
-                    // else saves the whole session. An empty extension is found at index 0, so a
-                    // name without one is treated as a picture.
-                    if (PictureExtensions.IndexOf(Path.GetExtension(dlg.FileName), StringComparison.CurrentCultureIgnoreCase) != -1)
+                    // A picture's extension saves the selected picture; anything else, no
+                    // extension too, saves the whole session.
+                    if (IsPictureFile(dlg.FileName))
                     {
                         VoTestViewModel.SavePicture(dlg.FileName);
                     }
@@ -138,8 +137,8 @@ namespace Modules.VoModule.ViewModels
 
                 if (result == true)
                 {
-                    // Same extension test as in SaveToFile, including the empty-extension case.
-                    if (PictureExtensions.IndexOf(Path.GetExtension(dlg.FileName), StringComparison.CurrentCultureIgnoreCase) != -1)
+                    // Same extension test as in SaveToFile.
+                    if (IsPictureFile(dlg.FileName))
                     {
                         // Loaded pictures start with no ear side assigned.
                         VoTestViewModel.LoadPicture(dlg.FileName, Earside.Undefined);
@@ -154,6 +153,15 @@ namespace Modules.VoModule.ViewModels
             {
                 SuiteProps.ErrorMessageBox(ex.Message);
             }
+        }
+
+        /// <summary>
+        /// True when the name's extension is one of PictureExtensions, ignoring case.
+        /// </summary>
+        private static bool IsPictureFile(string fileName)
+        {
+            var pattern = "*" + Path.GetExtension(fileName);
+            return PictureExtensions.Split(';').Any(p => string.Equals(p, pattern, StringComparison.OrdinalIgnoreCase));
         }
 
         protected override bool CommandExecuter(Commands command)
