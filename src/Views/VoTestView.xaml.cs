@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using Modules.VoModule.ViewModels;
 
 
 namespace Modules.VoModule.Views
@@ -18,12 +19,12 @@ namespace Modules.VoModule.Views
         }
 
         /// <summary>
-        /// Any right-click on a picture opens the same setup popup; the clicked picture is not
-        /// passed along.
+        /// A right-click on a picture hands that picture to the view model, which selects it and
+        /// opens its setup popup.
         /// </summary>
         private void PictureRightClick(object sender, System.Windows.RoutedEventArgs e)
         {
-            PictureSetupPopup.IsOpen = true;
+            ((VoTestViewModel)DataContext).ShowImageSettingsCommand.Execute(((FrameworkElement)sender).DataContext);
         }
 
         private void Popup_CloseButtonClick(object sender, RoutedEventArgs e)
