@@ -60,7 +60,7 @@ namespace Common.Interfaces.Data
     }
 
     /// <summary>
-    /// The suite's session file; the host registers one with SuiteProps.
+    /// The suite's session file; the host registers one with SuiteProps (the host example: VoSessionFile).
     /// </summary>
     public interface IFileExportImport
     {
