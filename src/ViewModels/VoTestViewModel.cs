@@ -790,6 +790,7 @@ namespace Modules.VoModule.ViewModels
             StopCaptureVideo(true);
             CloseWdmDevice();
             m_voModuleViewModel.ModuleController.DialogHelper.IsShowingDialogOrMessageBoxChanged -= DialogHelper_IsShowingDialogOrMessageBoxChanged;
+            m_moduleController.Sessions.CollectionChanged -= OnCurrentSessionsCollectionChanged;
             if (m_deviceWatcher != null)
             {
                 m_deviceWatcher.DeviceChangedEx -= OnDeviceChanged;
