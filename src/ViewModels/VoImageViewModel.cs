@@ -28,7 +28,7 @@ namespace Modules.VoModule.ViewModels
             m_dataImage = dataImage;
             // This subscription keeps the wrapper alive as long as the data image; Dispose must be
             // called to detach it.
-            m_dataImage.PropertyChanged += OnDataImagePropertyChanged; ;
+            m_dataImage.PropertyChanged += OnDataImagePropertyChanged;
             m_voTestViewModel = voTestViewModel;
             UpdateBorderBrush();
         }

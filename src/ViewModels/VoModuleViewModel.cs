@@ -50,7 +50,7 @@ namespace Modules.VoModule.ViewModels
         }
 
 
-        #region Propertieser
+        #region Properties
 
         public VoSettings Settings
         {
@@ -67,7 +67,7 @@ namespace Modules.VoModule.ViewModels
         public override void Activate()
         {
             // Takes the shared selection if it is a single side, otherwise falls back to Left.
-            m_earsideController.Earside = ((IBaseEarsideController) base.EarsideController).Earside.SingleOrDefault(Earside.Left);
+            m_earsideController.Earside = base.EarsideController.Earside.SingleOrDefault(Earside.Left);
             base.Activate();
         }
 
