@@ -55,7 +55,7 @@ namespace Modules.VoModule.ViewModels
         private WdmHwndHost m_wdmHwndHost;
         private WdmDevice m_wdm;
         private int m_cameraIndex;
-        private bool m_showCommentEditor;
+        private bool m_showImageSettings;
         private bool m_showWdmProps;
         private readonly ObservableCollection<AvailableWdmProperty> m_availableWdmProps = new ObservableCollection<AvailableWdmProperty>();
 
@@ -67,7 +67,7 @@ namespace Modules.VoModule.ViewModels
             m_imageVms = new MergingObservableCollection<VoImageViewModel>();
             m_sortedImages =
                 new SortedObservableCollection<VoImageViewModel>(m_imageVms,
-                    (model, viewModel) => model.DataImage.Created.CompareTo(viewModel.DataImage.Created));
+                    (first, second) => first.DataImage.Created.CompareTo(second.DataImage.Created));
 
             ShowCameraCommand = new ManualCommand(() => { ShowCamera = true; });
             CaptureImageCommand = new ManualCommand(CaptureImage, () => IsValidCamera);
@@ -388,9 +388,9 @@ namespace Modules.VoModule.ViewModels
 
         #region Dataset
 
-        private void OnVoModuleViewModelPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnVoModuleViewModelPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            switch (agrs.PropertyName)
+            switch (args.PropertyName)
             {
                 case "LeftSession":
                 case "RightSession":
@@ -680,13 +680,13 @@ namespace Modules.VoModule.ViewModels
         {
             set
             {
-                if (value == m_showCommentEditor)
+                if (value == m_showImageSettings)
                     return;
-                m_showCommentEditor = value;
+                m_showImageSettings = value;
                 ModuleController.KeyboardOverrider.Disable = value;
                 OnPropertyChanged(nameof(ShowImageSettings));
             }
-            get { return m_showCommentEditor; }
+            get { return m_showImageSettings; }
         }
 
         public bool ShowWdmProps
@@ -711,17 +711,17 @@ namespace Modules.VoModule.ViewModels
 
         #region BaseTestViewModel
 
-        private void OnCurrentSessionsCollectionChanged(object sender, NotifyCollectionChangedEventArgs agrs)
+        private void OnCurrentSessionsCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
         {
-            switch (agrs.Action)
+            switch (args.Action)
             {
                 case NotifyCollectionChangedAction.Add:
-                    var session = agrs.NewItems[0] as ISession;
+                    var session = args.NewItems[0] as ISession;
                     if ((session != null) && (session.ModuleId == ModuleId.VoModule))
                         UpdateDataSet(session);
                     break;
                 case NotifyCollectionChangedAction.Replace:
-                    session = agrs.NewItems[0] as ISession;
+                    session = args.NewItems[0] as ISession;
                     if ((session != null) && (session.ModuleId == ModuleId.VoModule))
                         UpdateDataSet(session);
                     break;
@@ -1033,7 +1033,7 @@ namespace Modules.VoModule.ViewModels
         private bool m_isCapturingVideo;
         private string m_statusText;
 
-        #endregion Movie Create
+        #endregion Movie Creator
 
         #region Public properties
 
