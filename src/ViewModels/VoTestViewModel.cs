@@ -298,7 +298,7 @@ namespace Modules.VoModule.ViewModels
             var dialog = new OpenFileDialog
             {
                 DefaultExt = ".jpg",
-                Filter = Resources.File_ImageFiles + "|*.jpg;*.jpeg;*.bmp;*.png;*.gif;*.tif;*.tiff|" + Resources.File_AllFiles + " (*.*)|*",
+                Filter = Resources.File_ImageFiles + "|" + VoModuleViewModel.PictureExtensions + "|" + Resources.File_AllFiles + " (*.*)|*",
                 CheckFileExists = true
             };
             if (dialog.ShowDialog() == true)
@@ -313,7 +313,7 @@ namespace Modules.VoModule.ViewModels
             var dialog = new SaveFileDialog
             {
                 DefaultExt = ".jpg",
-                Filter = Resources.File_ImageFiles + "|*.jpg;*.jpeg;*.bmp;*.png;*.gif;*.tif;*.tiff|" + Resources.File_AllFiles + " (*.*)|*",
+                Filter = Resources.File_ImageFiles + "|" + VoModuleViewModel.PictureExtensions + "|" + Resources.File_AllFiles + " (*.*)|*",
                 OverwritePrompt = true,
                 AddExtension = true,
                 ValidateNames = true
@@ -825,8 +825,7 @@ namespace Modules.VoModule.ViewModels
         {
             int n = m_imageVms.IndexOf(image);
             var old = m_selectedImage;
-            var ds = m_dataSet[image.DataImage.Earside.Index()];
-            ds.Remove(image.DataImage);
+            m_dataSet[image.DataImage.Earside.Index()].Remove(image.DataImage);
             if (image == old)
             {
                 if (n >= m_imageVms.Count)

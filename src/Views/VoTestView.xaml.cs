@@ -22,7 +22,7 @@ namespace Modules.VoModule.Views
         /// A right-click on a picture hands that picture to the view model, which selects it and
         /// opens its setup popup.
         /// </summary>
-        private void PictureRightClick(object sender, System.Windows.RoutedEventArgs e)
+        private void PictureRightClick(object sender, RoutedEventArgs e)
         {
             ((VoTestViewModel)DataContext).ShowImageSettingsCommand.Execute(((FrameworkElement)sender).DataContext);
         }
